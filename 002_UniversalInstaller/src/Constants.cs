@@ -1,0 +1,28 @@
+using System;
+using mt = VersionAndDate.VersionAndDate;
+using System.Management.Automation;
+using System.Management.Automation.Runspaces;
+using System.Management;
+using UniversalInstaller.ViewModel;
+using UniversalInstaller.ViewModel.StateManager;
+using UniversalInstaller.Model.PowershellScript;
+using UniversalInstaller.Model.PrinterInstallLib;
+using UniversalInstaller.Model;
+using UniversalInstaller.Model.RegistryHandling;
+using UniversalInstaller.Model.Utility;
+using UniversalInstaller.View;
+using System.Windows.Automation.Peers;
+using System.Windows.Controls;
+using System.Windows;
+
+namespace UniversalInstaller
+{
+    public class Constants
+    {
+        /// <summary>
+        /// Built from the unterminated platform version, so the name reads "Obrefen Print
+        /// Experience 4.1" with no embedded NUL.
+        /// </summary>
+        public static String PRINT_EXPERIENCE_VERSIONED_NAME = "Obrefen Print Experience " + mt.XVERSION_PLATFORM_VERSION_STRING;       
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace UniversalInstaller
+{
+	/// <summary>
+	/// Interaction logic for UniversalInstallerApp.xaml
+	/// </summary>
+	public partial class UniversalInstallerApp : Application
+	{
+	}
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using PowerRegister;
+
+namespace daltaza
+{
+	class KickstartOperations
+	{
+		LTFrame form;
+		WebBrowser browser;
+
+		public KickstartOperations(LTFrame form, WebBrowser browser)
+		{
+			this.form = form;
+			this.browser = browser;
+		}
+
+		public bool SubmitOfflineRegistration(Dictionary<string, string> regFields)
+		{
+			return true;
+		}
+
+		public Dictionary<string, string> ReadSavedRegistration()
+		{
+			return null;
+		}
+
+		public void DeleteSavedRegistration()
+		{
+		}
+
+		public void UninstallApplication()
+		{
+			ServiceHelper.UninstallApp();
+		}
+
+		public string GetRegChecksum(Dictionary<string, string> regFields)
+		{
+			if (!regFields.ContainsKey("EMAL") || !regFields.ContainsKey("SRNM"))
+			{
+				return "";
+			}
+
+			string secretKey = "REG_SECRET_KEY_PLACEHOLDER";
+			string regKey = string.Format("{0}|{1}|{2}", secretKey, regFields["EMAL"].ToUpperInvariant(), regFields["SRNM"].ToUpperInvariant());
+			MD5 md5 = MD5.Create();
+			byte[] data = ASCIIEncoding.ASCII.GetBytes(regKey);
+			byte[] results = md5.ComputeHash(data);
+
+			StringBuilder sb = new StringBuilder();
+			for(int i = 0; i < results.Length; i++)
+			{
+				sb.Append(results[i].ToString("x2"));
+			}
+
+			string chksum = sb.ToString();
+			AppLog.Logger.Trace("Registration checksum is {0}", chksum);
+			return chksum;
+		}
+
+		private bool CheckOfflineRegistration(Dictionary<string, string> regFields)
+		{
+			return false;
+		}
+
+		private string GetOfflineRegistrationPath(string mfgr, string prod)
+		{
+			string path = Path.Combine(
+				Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+				"Aviata\\PowerRegister\\" + mfgr
+			);
+
+			if (!Directory.Exists(path)) Directory.CreateDirectory(path);
+
+			string filename = prod + "_offlinereg.dat";
+			string pathFilename = Path.Combine(path, filename);
+			return pathFilename;
+		}
+
+
+		/* -----------------   AviataJs Updater Methods  ---------------- */
+		public static bool LaunchUpdater(Dictionary<string, string> updateInfo)
+		{
+			return ServiceHelper.LaunchUpdater(updateInfo["filename"]);
+		}
+	}
+}
