@@ -12,7 +12,7 @@ namespace daltaza
 	{
 		KickstartOperations ksOps;
 
-		public KickstartJsManager(LTFrame form, WebBrowser browser, AviataJsBridge bridge) : base(form, browser, bridge)
+		public KickstartJsManager(LTFrame form, WebBrowser browser, TalranixJsBridge bridge) : base(form, browser, bridge)
 		{
 			//product registration operations
 			this.ksOps = new KickstartOperations(form, browser);

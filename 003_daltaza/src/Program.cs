@@ -12,10 +12,10 @@ namespace daltaza
 			Application.ApplicationExit += new EventHandler(this.OnApplicationExit);
 
 			// Custom namespace for obrefen is "daltaza"
-			AviataJsBridge.AppNamespace = "daltaza";
+			TalranixJsBridge.AppNamespace = "daltaza";
 
 			// File-launching callback to be used on operations like AviataJsUpdater (see KickstartOperations.cs)
-			AviataJsUpdater.LaunchUpdaterFile = KickstartOperations.LaunchUpdater;
+			TalranixJsUpdater.LaunchUpdaterFile = KickstartOperations.LaunchUpdater;
 
 			// Create the main window for the Lunch Tray
 			LTFrame mainForm = new LTFrame(Properties.Resources.loading, typeof(KickstartJsManager));

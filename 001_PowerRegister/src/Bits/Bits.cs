@@ -133,4 +133,82 @@ string DisplayName, BG_JOB_TYPE Type, out System.Guid pJobId, [System.Runtime.In
         public uint dwLowDateTime;
         public uint dwHighDateTime;
     }
+
+    [System.Runtime.InteropServices.ComImport, System.Runtime.InteropServices.Guid("CA51E165-C365-424C-8D41-24AAA4FF3C40")]
+    [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
+    interface IEnumBackgroundCopyFiles {
+        void Next(uint celt, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] out IBackgroundCopyFile rgelt, out uint pceltFetched);
+        void Skip(uint celt);
+        void Reset();
+        void Clone([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] out IEnumBackgroundCopyFiles ppenum);
+        void GetCount(out uint puCount);
+    }
+
+    [System.Runtime.InteropServices.ComImport, System.Runtime.InteropServices.Guid("1AF4F612-3B71-466F-8F58-7B6F73AC57AD")]
+    [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
+    interface IEnumBackgroundCopyJobs {
+        void Next(uint celt, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] out IBackgroundCopyJob rgelt, out uint pceltFetched);
+        void Skip(uint celt);
+        void Reset();
+        void Clone([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] out IEnumBackgroundCopyJobs ppenum);
+        void GetCount(out uint puCount);
+    }
+
+    /// <summary>
+    /// The BITS job manager; creating one asks Windows' background transfer service for it.
+    /// </summary>
+    [System.Runtime.InteropServices.ComImport, System.Runtime.InteropServices.Guid("4991D34B-80A1-4291-83B6-3328366B9097")]
+    class BackgroundCopyManager {
+    }
+
+    enum BG_JOB_TYPE {
+        BG_JOB_TYPE_DOWNLOAD,
+        BG_JOB_TYPE_UPLOAD,
+        BG_JOB_TYPE_UPLOAD_REPLY,
+    }
+
+    enum BG_JOB_STATE {
+        BG_JOB_STATE_QUEUED,
+        BG_JOB_STATE_CONNECTING,
+        BG_JOB_STATE_TRANSFERRING,
+        BG_JOB_STATE_SUSPENDED,
+        BG_JOB_STATE_ERROR,
+        BG_JOB_STATE_TRANSIENT_ERROR,
+        BG_JOB_STATE_TRANSFERRED,
+        BG_JOB_STATE_ACKNOWLEDGED,
+        BG_JOB_STATE_CANCELLED,
+    }
+
+    enum BG_JOB_PRIORITY {
+        BG_JOB_PRIORITY_FOREGROUND,
+        BG_JOB_PRIORITY_HIGH,
+        BG_JOB_PRIORITY_NORMAL,
+        BG_JOB_PRIORITY_LOW,
+    }
+
+    enum BG_ERROR_CONTEXT {
+        BG_ERROR_CONTEXT_NONE,
+        BG_ERROR_CONTEXT_UNKNOWN,
+        BG_ERROR_CONTEXT_GENERAL_QUEUE_MANAGER,
+        BG_ERROR_CONTEXT_QUEUE_MANAGER_NOTIFICATION,
+        BG_ERROR_CONTEXT_LOCAL_FILE,
+        BG_ERROR_CONTEXT_REMOTE_FILE,
+        BG_ERROR_CONTEXT_GENERAL_TRANSPORT,
+        BG_ERROR_CONTEXT_REMOTE_APPLICATION,
+    }
+
+    enum BG_JOB_PROXY_USAGE {
+        BG_JOB_PROXY_USAGE_PRECONFIG,
+        BG_JOB_PROXY_USAGE_NO_PROXY,
+        BG_JOB_PROXY_USAGE_OVERRIDE,
+        BG_JOB_PROXY_USAGE_AUTODETECT,
+    }
+
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
+    struct _BG_JOB_PROGRESS {
+        public ulong BytesTotal;
+        public ulong BytesTransferred;
+        public uint FilesTotal;
+        public uint FilesTransferred;
+    }
 }
