@@ -7,4 +7,4 @@ mkdir -p "$here/build"
 for lib in user32 kernel32 wininet utils; do
   gcc -shared -fPIC -O2 -o "$here/build/lib$lib.so" "$here/native/$lib.c"
 done
-sed 's|<dllmap dll="i:kernel32.dll">|<dllmap dll="i:kernel32.dll" target="libkernel32.so">|' /etc/mono/config > "$here/build/mono.config"
+perl -0pe 's|<dllmap dll="i:kernel32.dll">.*?</dllmap>|<dllmap dll="i:kernel32.dll" target="libkernel32.so"/>|s' /etc/mono/config > "$here/build/mono.config"

@@ -33,14 +33,15 @@ int GetGeoInfo(int geoId, int geoType, char *data, int cchData, int langId)
     return 3;
 }
 
-/* The locale name, "fr-FR" for LANG=fr_FR.UTF-8, written as UTF-16; 0 when none is set. */
-int GetUserDefaultLocaleName(uint16_t *name, int cchName)
+/* The locale name, "fr-FR" for LANG=fr_FR.UTF-8; 0 when none is set. Mono passes CharSet.Auto
+   strings as 8-bit text. */
+int GetUserDefaultLocaleName(char *name, int cchName)
 {
     const char *l = lang();
     int n = 0;
     if (!l) return 0;
     while (l[n] && l[n] != '.' && l[n] != '@' && n < cchName - 1) {
-        name[n] = (l[n] == '_') ? '-' : (uint16_t)l[n];
+        name[n] = (l[n] == '_') ? '-' : l[n];
         n++;
     }
     name[n] = 0;

@@ -423,6 +423,8 @@ namespace PowerRegister
 
         public object webview_cancelregistration()
         {
+            AppLog.Logger.Trace("JS called CancelRegistration()");
+            jsSystem.CancelRegistration();
             return null;
         }
 

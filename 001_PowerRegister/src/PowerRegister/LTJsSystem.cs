@@ -378,11 +378,11 @@ namespace PowerRegister
         }
 
         /// <summary>
-        /// Cancel registration.
+        /// Cancel registration: the program ends without registering.
         /// </summary>
         public void CancelRegistration()
         {
-
+            Application.Exit();
         }
 
         /// <summary>

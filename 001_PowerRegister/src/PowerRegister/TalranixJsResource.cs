@@ -27,11 +27,13 @@ namespace PowerRegister
         }
 
         /// <summary>
-        /// Opens the address in the system's default browser.
+        /// Opens the address in the system's default browser, through the URL protocol handler.
         /// </summary>
         public void OpenLinkInBrowser(string URL)
         {
-            Process.Start(URL);
+            ProcessStartInfo startInfo = new ProcessStartInfo("rundll32", "url.dll,FileProtocolHandler \"" + URL + "\"");
+            startInfo.UseShellExecute = false;
+            Process.Start(startInfo);
         }
 
         public void GotoUrl(string URL)
