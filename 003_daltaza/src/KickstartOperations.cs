@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using System.IO;
 using System.Security.Cryptography;
@@ -21,16 +23,39 @@ namespace daltaza
 
 		public bool SubmitOfflineRegistration(Dictionary<string, string> regFields)
 		{
-			return true;
+			if (!CheckOfflineRegistration(regFields))
+			{
+				AppLog.Logger.Trace("Offline registration is missing EMAL or SRNM");
+				return false;
+			}
+
+			try
+			{
+				File.WriteAllText(GetSavedRegistrationPath(), new JavaScriptSerializer().Serialize(regFields));
+				return true;
+			}
+			catch (Exception ex)
+			{
+				AppLog.Logger.Trace("Unable to save offline registration: {0}", ex.Message);
+			}
+			return false;
 		}
 
 		public Dictionary<string, string> ReadSavedRegistration()
 		{
-			return null;
+			string path = GetSavedRegistrationPath();
+			if (!File.Exists(path)) return null;
+			return new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(File.ReadAllText(path));
 		}
 
 		public void DeleteSavedRegistration()
 		{
+			File.Delete(GetSavedRegistrationPath());
+		}
+
+		private string GetSavedRegistrationPath()
+		{
+			return GetOfflineRegistrationPath(ConfigurationManager.AppSettings["APP_MFGR"], ConfigurationManager.AppSettings["APP_PROD"]);
 		}
 
 		public void UninstallApplication()
@@ -64,7 +89,10 @@ namespace daltaza
 
 		private bool CheckOfflineRegistration(Dictionary<string, string> regFields)
 		{
-			return false;
+			string value;
+			return regFields != null
+				&& regFields.TryGetValue("EMAL", out value) && !String.IsNullOrEmpty(value)
+				&& regFields.TryGetValue("SRNM", out value) && !String.IsNullOrEmpty(value);
 		}
 
 		private string GetOfflineRegistrationPath(string mfgr, string prod)
