@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using UniversalInstaller.ViewModel;
 using System.Windows.Media.Animation;
-using UniversalInstaller.Model.PrinterInstallLib;
 using UniversalInstaller.ViewModel.Data;
 using UniversalInstaller.Model.Utility;
 

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using UniversalInstaller.Model.Utility;
 using UniversalInstaller.ViewModel;
-using UniversalInstaller.Log;
 
 namespace UniversalInstaller.View
 {

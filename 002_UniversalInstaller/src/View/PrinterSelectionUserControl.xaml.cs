@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Input;
 using System.Windows.Threading;
-using UniversalInstaller.Log;
 using UniversalInstaller.Model;
 using UniversalInstaller.Model.Utility;
 using UniversalInstaller.ViewModel;

@@ -1,13 +1,11 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using UniversalInstaller.Common;
 using UniversalInstaller.Model.Utility;
 using UniversalInstaller.ViewModel.Data;
 
-using StateManager;
+using static UniversalInstaller.ViewModel.StateManager;
 using UniversalInstaller.TextResources;
-using static UniversalInstaller.Common.Logger;
 
 namespace UniversalInstaller.ViewModel
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using UniversalInstaller.Common;
 using UniversalInstaller.Model.Utility;
-using static UniversalInstaller.Common.Logger;
-using StateManager;
+using static UniversalInstaller.ViewModel.StateManager;
 using UniversalInstaller.TextResources;
 
 namespace UniversalInstaller.ViewModel

@@ -1,13 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using UniversalInstaller.Analytics;
-using UniversalInstaller.Common;
-using UniversalInstaller.Components;
-using UniversalInstaller.Installer;
-using UniversalInstaller.Printer;
-using UniversalInstaller.Storage;
-using UniversalInstaller.Utility;
 using UniversalInstaller.ViewModel.Data;
 
 namespace UniversalInstaller.ViewModel

@@ -119,6 +119,9 @@ namespace UniversalInstaller.Model.Utility
             PrintingDeviceClr.PDLsClr ePDL = PrintingDeviceClr.PDLsClr.PACS_GDI; //this only drives what output we load imaging
             _deviceDiscoveryClr.InitializeClr(DiscoveryCallback, discoveryMethods, modelsToDiscover, sSNMPPublicCommunityName, ePDL);
 
+            //Store state before the search can report that it is done
+            IsDiscoveringPrinters = true;
+
             //Start the initial search, which will search the local cable then fire the call back handler function for each detected printer
             _deviceDiscoveryClr.DiscoverLocalDevicesClr();
 
@@ -134,9 +137,6 @@ namespace UniversalInstaller.Model.Utility
             const int nCountdownTimeInSeconds = 60;
             _dispatcherTimer.Interval = new TimeSpan(0, 0, nCountdownTimeInSeconds); //one minute between notifications
             _dispatcherTimer.Start();
-
-            //Store state
-            IsDiscoveringPrinters = true;
         }
 
         private void OnDispatcherTimerTick(object source, EventArgs e)

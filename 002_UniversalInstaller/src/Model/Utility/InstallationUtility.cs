@@ -106,7 +106,7 @@ namespace UniversalInstaller.Model.Utility
                 Boolean bForInstallScreen = printerItem.PrinterItem.Status ==
                     PrinterItem.PrinterItemStatus.WAITING_TO_UPDATE;
 
-                SetPrinterItemStatus(printerItem, bForInstallScreen ? PrinterItem.PrinterItemStatus.INSTALLING_UPDATE : PrinterItem.PrinterItemStatus.INSTALLING);
+                SetPrinterItemStatus(printerItem, bForInstallScreen ? PrinterItem.PrinterItemStatus.UPDATING : PrinterItem.PrinterItemStatus.INSTALLING);
 
                 if (_viewModelServices.GetDownloadUtility().NeedToInstallDesktopApplication(printerItem.PrinterItem.PrinterModelInfoFromManifest))
                 {
@@ -226,12 +226,12 @@ namespace UniversalInstaller.Model.Utility
                 if (bDeviceInstallCompleteSuccessfully)
                 {
                     SetPrinterItemState(printerItem, InstallationItem.State.SUCCESSFULLY_COMPLETED);
-                    SetPrinterItemStatus(printerItem, bForInstallScreen ? PrinterItem.PrinterItemStatus.FINISHED_UPDATE : PrinterItem.PrinterItemStatus.FINISHED_INSTALLATION);
+                    SetPrinterItemStatus(printerItem, bForInstallScreen ? PrinterItem.PrinterItemStatus.UPDATE_COMPLETE : PrinterItem.PrinterItemStatus.INSTALL_COMPLETE);
                 }
                 else
                 {
                     SetPrinterItemState(printerItem, InstallationItem.State.COMPLETED_WITH_ERRORS);
-                    SetPrinterItemStatus(printerItem, bForInstallScreen ? PrinterItem.PrinterItemStatus.FINISHED_UPDATE_WITH_ERRORS : PrinterItem.PrinterItemStatus.FINISHED_INSTALLATION_WITH_ERRORS);
+                    SetPrinterItemStatus(printerItem, bForInstallScreen ? PrinterItem.PrinterItemStatus.UPDATE_ERROR : PrinterItem.PrinterItemStatus.INSTALL_ERROR);
                 }
             }
 
@@ -362,7 +362,7 @@ namespace UniversalInstaller.Model.Utility
         {
             Boolean bResult = true;
             string port = "";
-            if (printerItem.PrinterItem.DiscoveryMethod == CommInterop.PrintingDeviceClr.DiscoveryTypesClr.USB)
+            if (printerItem.PrinterItem.DiscoveryMethod == CommInterop.PrintingDeviceClr.DiscoveryTypesClr.DISCOVERY_TYPE_USB)
             {
                 port = GetUSBPort(printerItem.PrinterItem.ModelName);
             }

@@ -39,7 +39,7 @@ namespace UniversalInstaller.Model.Utility
         {
             List<PrinterItem> printerItemList = new List<PrinterItem>();
 
-            if (discoveredPrinter.DiscoveryMethod == PrintingDeviceClr.DiscoveryTypesClr.USB)
+            if (discoveredPrinter.DiscoveryMethod == PrintingDeviceClr.DiscoveryTypesClr.DISCOVERY_TYPE_USB)
             {
                 PrinterItem printerItem = new PrinterItem(discoveredPrinter, modelInfo);
 

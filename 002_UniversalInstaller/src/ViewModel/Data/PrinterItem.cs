@@ -5,7 +5,7 @@ using System.Data;
 using System.IO;
 using System.Reflection;
 using System.Xml.Linq;
-using CommInterop.PrintingDeviceClr;
+using static CommInterop.PrintingDeviceClr;
 using UniversalInstaller.Model.Data;
 using UniversalInstaller.Model.Utility;
 

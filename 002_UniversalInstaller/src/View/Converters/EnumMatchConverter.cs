@@ -1,0 +1,23 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace UniversalInstaller.View.Converters
+{
+    /// <summary>
+    /// True when an enum value's name is the ConverterParameter; a checked radio button sets
+    /// the value named by its parameter.
+    /// </summary>
+    public class EnumMatchConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value != null && value.ToString() == parameter.ToString();
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return (value is bool && (bool)value) ? Enum.Parse(targetType, parameter.ToString()) : Binding.DoNothing;
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Windows.Threading;
+using UniversalInstaller;
+using UniversalInstaller.Model.Utility;
+using UniversalInstaller.ViewModel;
+
+namespace Tests
+{
+    /// <summary>
+    /// The installer's model utilities on the sample manifest, joined as the installer's manager
+    /// joins them, for what runs under Mono (no WPF, PowerShell or WMI): the printer data, queue,
+    /// items and state utilities.
+    /// </summary>
+    public class InstallerServices : IViewModelServices
+    {
+        public static readonly string Manifest = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "002_UniversalInstaller", "src", "_Artifacts", "XUIManifest.xml");
+
+        private PrinterDataUtility _printerDataUtility;
+        private QueueUtility _queueUtility = new QueueUtility();
+        private StateManager _stateManager = new StateManager();
+        private PrinterItemsManager _printerItemsManager;
+
+        public InstallerServices()
+        {
+            _printerDataUtility = new PrinterDataUtility(this);
+            _printerDataUtility.InitializeFromFile(Manifest);
+            _printerItemsManager = new PrinterItemsManager(this, Dispatcher.CurrentDispatcher);
+        }
+
+        public PrinterItemsManager GetPrinterItemsManager() { return _printerItemsManager; }
+        public StatusUtility GetStatusUtility() { return null; }
+        public PrinterDataUtility GetPrinterDataUtility() { return _printerDataUtility; }
+        public StateManager GetStateManager() { return _stateManager; }
+        public InstallationUtility GetInstallationUtility() { return null; }
+        /// <summary>
+        /// Only its unpack folder (none yet) is read here; a constructed one would start a
+        /// PowerShell query, which Mono lacks.
+        /// </summary>
+        public DownloadUtility GetDownloadUtility() { return (DownloadUtility)FormatterServices.GetUninitializedObject(typeof(DownloadUtility)); }
+        public DiscoveryUtility GetDiscoveryUtility() { return null; }
+        public QueueUtility GetQueueUtility() { return _queueUtility; }
+        public IContentContainer GetContentContainer() { return null; }
+    }
+}
