@@ -28,7 +28,7 @@ namespace PageExample
             }
 
             string line;
-            while (program.IsAlive && (line = Console.ReadLine()) != null)
+            while ((line = Console.ReadLine()) != null && program.IsAlive)
             {
                 if (line.Trim().Length > 0)
                 {
