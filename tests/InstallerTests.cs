@@ -19,7 +19,7 @@ namespace Tests
         private InstallerServices services = new InstallerServices();
         private List<UniversalInstallerState> states = new List<UniversalInstallerState>();
 
-        public void OnStateChanged(UniversalInstallerState newState)
+        void IStateChangedListener.OnStateChanged(UniversalInstallerState newState)
         {
             states.Add(newState);
         }
