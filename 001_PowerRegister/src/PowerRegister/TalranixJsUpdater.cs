@@ -40,11 +40,12 @@ namespace PowerRegister
                 {
                     throw new ArgumentException("expectedHash is not a SHA-256 hash");
                 }
+                string localPath = GetLocalPath(config);
                 IBackgroundCopyManager manager = (IBackgroundCopyManager)new BackgroundCopyManager();
                 Guid id;
                 IBackgroundCopyJob job;
-                manager.CreateJob("Update " + Path.GetFileName(GetLocalPath(config)), BG_JOB_TYPE.BG_JOB_TYPE_DOWNLOAD, out id, out job);
-                job.AddFile(config["url"], GetLocalPath(config));
+                manager.CreateJob("Update " + Path.GetFileName(localPath), BG_JOB_TYPE.BG_JOB_TYPE_DOWNLOAD, out id, out job);
+                job.AddFile(config["url"], localPath);
                 job.Resume();
                 jobID = id.ToString();
                 AppLog.Logger.Trace("Started download job {0} for {1}", jobID, config["url"]);
