@@ -18,12 +18,14 @@ namespace PowerRegister
         private static Assembly programAssembly = Assembly.GetEntryAssembly();
         private LTFrame form;
         private WebBrowser browser;
+        private ResourceManager strings;
 
         public TalranixJsResource(LTFrame form, WebBrowser browser)
         {
             this.form = form;
             this.browser = browser;
             programAssembly = form.ManagerType.Assembly;
+            strings = new ResourceManager(programAssembly.GetName().Name + ".Resources.Strings", programAssembly);
         }
 
         /// <summary>
@@ -72,7 +74,6 @@ namespace PowerRegister
         /// </summary>
         public string GetLocalizedString(string key)
         {
-            ResourceManager strings = new ResourceManager(programAssembly.GetName().Name + ".Resources.Strings", programAssembly);
             return strings.GetString(key, Thread.CurrentThread.CurrentUICulture);
         }
 
