@@ -143,10 +143,13 @@ namespace Tests
         public void D7_CheckinTaskIsCreatedListedMovedAndDeleted()
         {
             string name = Daltaza.Call<string>("getDefaultTaskName");
+            Assert.Equal("daltazaCheckin", name);
             Func<Dictionary<string, string>> task = () => Daltaza.Call<List<Dictionary<string, string>>>("listTasks").FirstOrDefault(t => t["TaskName"] == name);
 
             Daltaza.Call("createTask", "{\"schedule\": \"DAILY\", \"time\": \"10:15\"}");
             Assert.EndsWith("10:15", task()["Next Run Time"]);
+            string store = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "build", "schtasks.tsv");
+            Assert.Contains(name + "\t\"" + typeof(daltaza.KickstartJsManager).Assembly.Location + "\"", File.ReadAllText(store));
 
             Daltaza.Call("setNextCheckinTime", "2026-12-24T08:30");
             Assert.Equal("12/24/2026 08:30", task()["Next Run Time"]);

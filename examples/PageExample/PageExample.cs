@@ -32,7 +32,11 @@ namespace PageExample
             {
                 if (line.Trim().Length > 0)
                 {
-                    Console.WriteLine((string)frame.Invoke(new Func<string>(() => frame.Bridge.notify(line))));
+                    // As a page's own call: in the window thread's context (its culture), not this one's.
+                    using (ExecutionContext.SuppressFlow())
+                    {
+                        Console.WriteLine((string)frame.Invoke(new Func<string>(() => frame.Bridge.notify(line))));
+                    }
                 }
             }
 

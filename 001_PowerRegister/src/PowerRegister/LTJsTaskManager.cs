@@ -12,13 +12,15 @@ namespace PowerRegister
     /// </summary>
     public class LTJsTaskManager
     {
-        private Form form;
+        private LTFrame form;
         private WebBrowser browser;
+        private string programPath; // the manager type's assembly, as LTFrame.ManagerType says
 
-        public LTJsTaskManager(Form form, WebBrowser browser)
+        public LTJsTaskManager(LTFrame form, WebBrowser browser)
         {
             this.form = form;
             this.browser = browser;
+            programPath = form.ManagerType.Assembly.Location;
         }
 
         /// <summary>
@@ -28,7 +30,7 @@ namespace PowerRegister
         public void CreateTask(Dictionary<string, object> config)
         {
             string name = GetConfigValue(config, "name", GetDefaultTaskName());
-            string command = "\"" + Application.ExecutablePath + "\" " + GetConfigValue(config, "arguments", "");
+            string command = "\"" + programPath + "\" " + GetConfigValue(config, "arguments", "");
             RunSchtasks(String.Format("/Create /F /TN \"{0}\" /TR \"{1}\" /SC {2} /ST {3}",
                 name, command.Trim().Replace("\"", "\\\""), GetConfigValue(config, "schedule", "DAILY"), GetConfigValue(config, "time", "09:00")));
         }
@@ -72,7 +74,7 @@ namespace PowerRegister
         /// </summary>
         public string GetDefaultTaskName()
         {
-            return Path.GetFileNameWithoutExtension(Application.ExecutablePath) + "Checkin";
+            return Path.GetFileNameWithoutExtension(programPath) + "Checkin";
         }
 
         /// <summary>
