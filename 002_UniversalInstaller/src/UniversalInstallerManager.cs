@@ -38,6 +38,9 @@ namespace UniversalInstaller
         private DiscoveryUtility _discoveryUtility;
         private Dictionary<UniversalInstallerState, Tuple<IView, IViewModel>> _screens = new Dictionary<UniversalInstallerState, Tuple<IView, IViewModel>>();
         private IViewModel _currentViewModel;
+        private UniversalInstallerState _shownState;
+        private Tuple<IView, IViewModel> _shownScreen;
+        private Tuple<UniversalInstallerState, Tuple<IView, IViewModel>> _underAbout;
         private bool _isPrinterSelected = false;
 
         public UniversalInstallerManager(IContentContainer contentContainer, Dispatcher dispatcher)
@@ -97,7 +100,10 @@ namespace UniversalInstaller
                 case UniversalInstallerState.PRINTER_SELECTION:
                 case UniversalInstallerState.INSTALLATION_COMPLETE:
                     if (IsPrinterSelected)
+                    {
                         _stateManager.GoToState(UniversalInstallerState.INSTALLING, true);
+                        _currentViewModel.Refresh();
+                    }
                     break;
                 case UniversalInstallerState.ERROR:
                 case UniversalInstallerState.DUPLICATE_QUEUE:
@@ -109,9 +115,15 @@ namespace UniversalInstaller
             }
         }
 
+        /// <summary>
+        /// Previous from the summary leads to the printer list, not back into the finished run.
+        /// </summary>
         public void PreviousState()
         {
-            _stateManager.GoToPreviousState();
+            if (_stateManager.GetCurrentState() == UniversalInstallerState.INSTALLATION_COMPLETE)
+                _stateManager.GoToState(UniversalInstallerState.PRINTER_SELECTION, true);
+            else
+                _stateManager.GoToPreviousState();
         }
 
         public void OnAbout()
@@ -176,13 +188,27 @@ namespace UniversalInstaller
 
         // IStateChangedListener
 
+        /// <summary>
+        /// Shows the state's screen and refreshes it. About covers the screen it opens on, and
+        /// going back shows that screen as it was. An installation run starts only from Install
+        /// (NextState); the summary shows the rows of the run just made, without finished installs
+        /// in the selection.
+        /// </summary>
         public void OnStateChanged(UniversalInstallerState newState)
         {
-            Tuple<IView, IViewModel> screen = GetScreen(newState);
+            if (newState == UniversalInstallerState.ABOUT)
+                _underAbout = Tuple.Create(_shownState, _shownScreen);
+            bool backFromAbout = _shownState == UniversalInstallerState.ABOUT && _underAbout.Item1 == newState;
+            Tuple<IView, IViewModel> screen = backFromAbout ? _underAbout.Item2 : GetScreen(newState);
             ((System.Windows.FrameworkElement)screen.Item1).DataContext = screen.Item2;
             _currentViewModel = screen.Item2;
             _contentContainer.SetContent(screen.Item1);
-            screen.Item2.Refresh();
+            _shownState = newState;
+            _shownScreen = screen;
+            if (newState == UniversalInstallerState.INSTALLATION_COMPLETE)
+                _printerItemsManager.UpdateSelectedPrinterItems();
+            else if (!backFromAbout && newState != UniversalInstallerState.INSTALLING)
+                screen.Item2.Refresh();
         }
 
         // IPrinterSelectionChangedListener
@@ -223,7 +249,7 @@ namespace UniversalInstaller
             }
 
             if (state == UniversalInstallerState.INSTALLATION_COMPLETE)
-                state = UniversalInstallerState.PRINTER_SELECTION;
+                state = UniversalInstallerState.INSTALLING;
             if (!_screens.ContainsKey(state))
             {
                 switch (state)
