@@ -1,5 +1,9 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Resources;
 using System.Xml.Linq;
 using UniversalInstaller.Model.Data;
 using UniversalInstaller.Model.Utility;
@@ -12,7 +16,8 @@ using static UniversalInstaller.ViewModel.StateManager;
 namespace Tests
 {
     /// <summary>
-    /// The installer's model rules (U1–U4 of shared/JOBS.md) on the sample manifest, under Mono.
+    /// The installer's start and model rules (U1–U4 of shared/JOBS.md) on the sample manifest,
+    /// under Mono.
     /// </summary>
     public class InstallerTests : IStateChangedListener
     {
@@ -28,6 +33,27 @@ namespace Tests
         {
             XElement definition = services.GetPrinterDataUtility().GetPrinterDefinitionForModel(null, model);
             return new PrinterItem(new DiscoveredPrinter { DiscoveredName = name, IpAddress = ipAddress, DiscoveryMethod = DiscoveryTypesClr.DISCOVER_SNMP }, definition);
+        }
+
+        [Fact]
+        public void StartupUriFindsTheMainWindowsPageAndEachButtonHasItsText()
+        {
+            string source = Path.GetDirectoryName(Path.GetDirectoryName(InstallerServices.Manifest));
+            string startupUri = XDocument.Load(Path.Combine(source, "UniversalInstallerApp.xaml")).Root.Attribute("StartupUri").Value;
+            using (ResourceReader pages = new ResourceReader(typeof(StateManager).Assembly.GetManifestResourceStream("UniversalInstaller.g.resources")))
+            {
+                Assert.Contains(Path.ChangeExtension(startupUri, ".baml").ToLowerInvariant(), pages.Cast<DictionaryEntry>().Select(page => (string)page.Key));
+            }
+
+            XNamespace presentation = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
+            List<XElement> buttons = XDocument.Load(Path.Combine(source, "UniversalInstallerMainWindow.xaml")).Descendants(presentation + "Button").ToList();
+            Assert.Equal(7, buttons.Count);
+            foreach (XElement button in buttons)
+            {
+                string content = (string)button.Attribute("Content") ?? "";
+                Assert.StartsWith("{x:Static tr:TextResources.IDS_", content);
+                Assert.NotEmpty(UniversalInstaller.TextResources.TextResources.ResourceManager.GetString(content.Split('.')[1].TrimEnd('}')));
+            }
         }
 
         [Fact]
@@ -156,6 +182,16 @@ namespace Tests
             Assert.Equal("Front desk", lobby.QueueName);
             Assert.Equal(PrinterOptions.PDL.PS, lobby.PrinterOptions.SelectedPDL);
             Assert.Equal(UniversalInstallerState.PRINTER_SELECTION, services.GetStateManager().GetCurrentState());
+
+            // The language radios call OnPDLChange as soon as SelectedPDL changes: the typed name
+            // survives opening the details after another printer's.
+            details.PropertyChanged += (sender, e) => { if (e.PropertyName == "SelectedPDL") details.OnPDLChange(); };
+            items.SetPrinterItemToEdit(hall);
+            details.Refresh();
+            details.OnClose();
+            items.SetPrinterItemToEdit(lobby);
+            details.Refresh();
+            Assert.Equal("Front desk", details.QueueName);
         }
     }
 }

@@ -152,7 +152,7 @@ namespace UniversalInstaller
 		public void SlideInInstallButton()
 		{
 			Storyboard sb = this.Resources["SlideInInstallButton"] as Storyboard;
-			if (sb != null) sb.Begin();
+			if (sb != null) sb.Begin(this);
 
 			InstallButton.IsTabStop = true;
 		}
@@ -160,7 +160,7 @@ namespace UniversalInstaller
 		public void SlideOutInstallButton()
 		{
 			Storyboard sb = this.Resources["SlideOutInstallButton"] as Storyboard;
-			if (sb != null) sb.Begin();
+			if (sb != null) sb.Begin(this);
 
 			InstallButton.IsTabStop = false;
 		}

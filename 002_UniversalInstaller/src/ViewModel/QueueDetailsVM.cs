@@ -65,10 +65,12 @@ namespace UniversalInstaller.ViewModel
             if (printerItem == _printerItem)
                 return;
 
+            // The flag comes first: the language radios call OnPDLChange as soon as SelectedPDL
+            // changes.
             _printerItem = printerItem;
+            _userEditedQueueName = printerItem.UserUpdatedQueueName;
             QueueName = printerItem.QueueName;
             SelectedPDL = printerItem.PrinterOptions.SelectedPDL;
-            _userEditedQueueName = printerItem.UserUpdatedQueueName;
             OnPropertyChanged("SupportedPDLs");
         }
 
