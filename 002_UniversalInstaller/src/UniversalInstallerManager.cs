@@ -37,7 +37,6 @@ namespace UniversalInstaller
         private InstallationUtility _installationUtility;
         private DiscoveryUtility _discoveryUtility;
         private Dictionary<UniversalInstallerState, Tuple<IView, IViewModel>> _screens = new Dictionary<UniversalInstallerState, Tuple<IView, IViewModel>>();
-        private IViewModel _currentViewModel;
         private UniversalInstallerState _shownState;
         private Tuple<IView, IViewModel> _shownScreen;
         private Tuple<UniversalInstallerState, Tuple<IView, IViewModel>> _underAbout;
@@ -102,12 +101,12 @@ namespace UniversalInstaller
                     if (IsPrinterSelected)
                     {
                         _stateManager.GoToState(UniversalInstallerState.INSTALLING, true);
-                        _currentViewModel.Refresh();
+                        _shownScreen.Item2.Refresh();
                     }
                     break;
                 case UniversalInstallerState.ERROR:
                 case UniversalInstallerState.DUPLICATE_QUEUE:
-                    _currentViewModel.OnClose();
+                    _shownScreen.Item2.OnClose();
                     break;
                 case UniversalInstallerState.ABOUT:
                     _stateManager.GoToPreviousState();
@@ -144,8 +143,8 @@ namespace UniversalInstaller
 
         public void ProcessCloseRequest()
         {
-            if (_currentViewModel != null)
-                _currentViewModel.OnClose();
+            if (_shownScreen != null)
+                _shownScreen.Item2.OnClose();
         }
 
         /// <summary>
@@ -201,7 +200,6 @@ namespace UniversalInstaller
             bool backFromAbout = _shownState == UniversalInstallerState.ABOUT && _underAbout.Item1 == newState;
             Tuple<IView, IViewModel> screen = backFromAbout ? _underAbout.Item2 : GetScreen(newState);
             ((System.Windows.FrameworkElement)screen.Item1).DataContext = screen.Item2;
-            _currentViewModel = screen.Item2;
             _contentContainer.SetContent(screen.Item1);
             _shownState = newState;
             _shownScreen = screen;
