@@ -60,6 +60,9 @@ namespace Tests
             Assert.Equal("look and feel", Daltaza.Call<string>("readConfigFile", "partner-test.txt"));
             Assert.Equal("", Daltaza.Call<string>("readConfigFile", "../Obrefen/partner-test.txt"));
             Assert.Equal("", Daltaza.Call<string>("readConfigFile", folder + "/partner-test.txt"));
+
+            File.WriteAllText(Path.Combine(folder, "..", "outside.txt"), "not partner's");
+            Assert.Equal("", new LTJsData(Daltaza.Frame, null).ReadConfigFile("../outside.txt"));
         }
 
         [Fact]
@@ -112,6 +115,7 @@ namespace Tests
         public void D5_ArgumentsAndLocaleFollowTheCommandLine()
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture, uiCulture = Thread.CurrentThread.CurrentUICulture;
+            string oobeInfo = Environment.GetFolderPath(Environment.SpecialFolder.System) + "/OOBE/Info";
             try
             {
                 LTJsSystem.ParseArguments(new string[] { "/locale=ar-SA", "/source=oobe" });
@@ -121,10 +125,15 @@ namespace Tests
                 Assert.Equal("ar-SA", Daltaza.Call<string>("getAppLocale"));
                 Assert.Equal("rightToLeft", Daltaza.Call<string>("getTextOrientation"));
                 Assert.Equal("true", Daltaza.Call("isFirstInstance"));
+
+                Directory.CreateDirectory(oobeInfo);
+                File.WriteAllText(Path.Combine(oobeInfo, "userchoices.xml"), "<oemdata><checkbox1><state>true</state></checkbox1></oemdata>");
+                Assert.Equal("true", Daltaza.Call<List<Dictionary<string, string>>>("getOobeValues")[0]["state"]);
             }
             finally
             {
                 LTJsSystem.ProgramArguments.Remove("locale");
+                File.Delete(Path.Combine(oobeInfo, "userchoices.xml"));
                 Thread.CurrentThread.CurrentCulture = culture;
                 Thread.CurrentThread.CurrentUICulture = uiCulture;
             }

@@ -110,9 +110,10 @@ namespace PowerRegister
                     {
                         Directory.CreateDirectory(fullPathSettingsFile);
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-                        fullPathSettingsFile = String.Empty;
+                        AppLog.Logger.Trace("Unable to create settings folder {0}: {1}", fullPathSettingsFile, e.Message);
+                        return null;
                     }
                 }
             }
@@ -148,9 +149,9 @@ namespace PowerRegister
                 {
                     foreach (XmlNode node in nodes)
                     {
-                        if (node != null && node.Attributes != null)
+                        if (node != null && node.Attributes != null && node.Attributes["key"] != null)
                         {
-                            settings.Add(node.Attributes["key"].Value, node.InnerText);
+                            settings[node.Attributes["key"].Value] = node.InnerText;
                         }
                     }
                 }
@@ -232,7 +233,7 @@ namespace PowerRegister
             }
             returnList.Append(",");
             returnList = returnList.Replace(",,", "");
-            return returnList.ToString().Trim();
+            return returnList.ToString().Trim().TrimEnd(',');
         }
 
         public string ReadConfigFile(string filename)
@@ -241,11 +242,20 @@ namespace PowerRegister
 
             // get the folder in which the primary config file is stored
             FileInfo mainConfigFile = GetSettingsFileFullPath(SettingsType.Shared, false);
+            if (mainConfigFile == null)
+            {
+                AppLog.Logger.Trace("Error reading config file. Unable to resolve config file path.");
+                return returnContents;
+            }
             // combine the main config file folder with the requested sub-file
             // to make a full path
-            string requestedFullFilepath = Path.Combine(mainConfigFile.DirectoryName, filename);
+            string requestedFullFilepath = Path.GetFullPath(Path.Combine(mainConfigFile.DirectoryName, filename));
 
-            if (!File.Exists(requestedFullFilepath))
+            if (!requestedFullFilepath.StartsWith(mainConfigFile.DirectoryName + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+            {
+                AppLog.Logger.Trace("Error reading config file. File is outside the config folder.");
+            }
+            else if (!File.Exists(requestedFullFilepath))
             {
                 AppLog.Logger.Trace("Error reading config file. File not found.");
             }

@@ -849,6 +849,7 @@ namespace PowerRegister
                     break;
 
                 case "SIZEABLETOOLWINDOW":
+                case "SIZABLETOOLWINDOW":
                     mForm.FormBorderStyle = FormBorderStyle.SizableToolWindow;
                     break;
             }

@@ -287,16 +287,16 @@ namespace PowerRegister
             int i = 0;
             foreach (var setting in (List<Dictionary<string, string>>)displayFullDescription["settings"])
             { 
-                string DeviceID =  setting["PNPDeviceID"];
-                // This keeps the part after the last backslash, so "DISPLAY\DEL4026\5&ABC&0&UID1"
-                // becomes "\5&ABC&0&UID1", and the Replace then gives "5&ABC&0&UID1". The LIKE
-                // pattern matches every PnP entity whose PNPDeviceID contains that text.
-                string PartialSignature = DeviceID.Substring(DeviceID.LastIndexOf('\\'), DeviceID.Length - DeviceID.LastIndexOf('\\'));
+                string DeviceID =  setting["PNPDeviceID"] ?? "";
+                // This keeps the part after the last backslash (the whole ID when it has none), so
+                // "DISPLAY\DEL4026\5&ABC&0&UID1" becomes "5&ABC&0&UID1". The LIKE pattern matches
+                // every PnP entity whose PNPDeviceID contains that text; a monitor without one has none.
+                string PartialSignature = DeviceID.Substring(DeviceID.LastIndexOf('\\') + 1);
                 PartialSignature = PartialSignature.Replace("\\", "");
 
                 // Keys run "hardware_0", "hardware_1" and so on, in the same order as the
                 // "settings" list.
-                displayFullDescription["hardware_"+i.ToString()] = WmiQuery("SELECT * FROM Win32_PnPEntity where PNPDeviceID like '%" + PartialSignature + "%'");
+                displayFullDescription["hardware_"+i.ToString()] = PartialSignature.Length == 0 ? new List<Dictionary<string, string>>() : WmiQuery("SELECT * FROM Win32_PnPEntity where PNPDeviceID like '%" + PartialSignature + "%'");
                  i++;
             }
             
@@ -315,13 +315,13 @@ namespace PowerRegister
             int i = 0;
             foreach (var setting in (List<Dictionary<string, string>>)videoCardFullDescription["settings"])
             {
-                string DeviceID = setting["PNPDeviceID"];
+                string DeviceID = setting["PNPDeviceID"] ?? "";
                 // Same suffix extraction as for monitors, using the video controller's
                 // PNPDeviceID.
-                string PartialSignature = DeviceID.Substring(DeviceID.LastIndexOf('\\'), DeviceID.Length - DeviceID.LastIndexOf('\\'));
+                string PartialSignature = DeviceID.Substring(DeviceID.LastIndexOf('\\') + 1);
                 PartialSignature = PartialSignature.Replace("\\", "");
 
-                videoCardFullDescription["hardware_" + i.ToString()] = WmiQuery("SELECT * FROM Win32_PnPEntity where PNPDeviceID like '%" + PartialSignature + "%'");
+                videoCardFullDescription["hardware_" + i.ToString()] = PartialSignature.Length == 0 ? new List<Dictionary<string, string>>() : WmiQuery("SELECT * FROM Win32_PnPEntity where PNPDeviceID like '%" + PartialSignature + "%'");
                 i++;
             }
             return videoCardFullDescription;
@@ -336,8 +336,8 @@ namespace PowerRegister
         public List<Dictionary<string, string>> WmiQuery(string queryStr)
         {
             ObjectQuery query = new ObjectQuery(queryStr);
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-            ManagementObjectCollection collection = searcher.Get();
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
+            using ManagementObjectCollection collection = searcher.Get();
 
             // Reading Count runs the query, and the foreach enumerates the results again.
             List<Dictionary<string, string>> result = new List<Dictionary<string, string>>(collection.Count);
@@ -618,7 +618,7 @@ namespace PowerRegister
             {
                 // GetOobeValues returns null on any read or parse error, but returns an empty list
                 // when the file loads without a checkbox1 node.
-                string oobeInfoDir = Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\System32\\OOBE\\Info";
+                string oobeInfoDir = Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\OOBE\\Info";
                 string oobeInfoFile = oobeInfoDir + "\\userchoices.xml";
                 AppLog.Logger.Trace("Attempting to read OOBE userchoices.xml from {0}", oobeInfoFile);
 
@@ -715,32 +715,32 @@ namespace PowerRegister
         public List<Dictionary<string, string>> getModel()
         {
             var query = "SELECT Manufacturer, Model from Win32_ComputerSystem";
-            var searcher = new ManagementObjectSearcher(query);
-            var collection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var collection = searcher.Get();
             return getDictionaryFromCollection(collection);
         }
 
         public List<Dictionary<string, string>> getVideoCard()
         {
             var query = "SELECT Name from Win32_VideoController";
-            var searcher = new ManagementObjectSearcher(query);
-            var collection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var collection = searcher.Get();
             return getDictionaryFromCollection(collection);
         }
 
         public List<Dictionary<string, string>> getProcessor()
         {
             var query = "SELECT Name from Win32_Processor";
-            var searcher = new ManagementObjectSearcher(query);
-            var collection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var collection = searcher.Get();
             return getDictionaryFromCollection(collection);
         }
 
         public List<Dictionary<string, string>> getLogicalDisks()
         {
             var query = "SELECT Caption, Size, FreeSpace from Win32_LogicalDisk where DriveType=3";
-            var searcher = new ManagementObjectSearcher(query);
-            var collection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var collection = searcher.Get();
             var result = getDictionaryFromCollection(collection);
             foreach (var item in result)
             {
@@ -758,8 +758,8 @@ namespace PowerRegister
         public List<Dictionary<string, string>> getPhysicalMemory()
         {
             var query = "SELECT Capacity from Win32_PhysicalMemory";
-            var searcher = new ManagementObjectSearcher(query);
-            var collection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var collection = searcher.Get();
             var result = getDictionaryFromCollection(collection);
             foreach (var item in result)
             {
@@ -773,31 +773,31 @@ namespace PowerRegister
         public List<Dictionary<string, string>> getMonitors()
         {
             var query = "SELECT MonitorManufacturer, MonitorType from Win32_DesktopMonitor";
-            var searcher = new ManagementObjectSearcher(query);
-            var collection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var collection = searcher.Get();
             return getDictionaryFromCollection(collection);
         }
 
         public List<Dictionary<string, string>> getCDRomDrives()
         {
             var query = "SELECT MediaType from Win32_CDROMDrive";
-            var searcher = new ManagementObjectSearcher(query);
-            var collection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var collection = searcher.Get();
             return getDictionaryFromCollection(collection);
         }
 
         public List<Dictionary<string, string>> getKeyboard()
         {
             var query = "SELECT Caption, DeviceID, Description, PnPDeviceID from Win32_Keyboard";
-            var searcher = new ManagementObjectSearcher(query);
-            var collection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var collection = searcher.Get();
             var result = getDictionaryFromCollection(collection);
             foreach (var item in result)
             {
                 // Backslashes are doubled because WQL string literals treat '\' as an escape
                 // character. Without this, a DeviceID like "HID\VID_..." would not match.
                 var query1 = $"select Manufacturer from Win32_PnPEntity where DeviceID='{item["DeviceID"].ToString().Replace("\\", "\\\\")}'";
-                var searcher1 = new ManagementObjectSearcher(query1);
+                using var searcher1 = new ManagementObjectSearcher(query1);
                 var collection1 = searcher1.First();
                 var result1 = getDictionaryFromObject(collection1);
                 item.Add("Manufacturer", result1["Manufacturer"]);
@@ -805,7 +805,7 @@ namespace PowerRegister
                 // Win32_PnPSignedDriver is matched on the same escaped DeviceID to get the device
                 // class.
                 var query2 = $"select DeviceClass from Win32_PnPSignedDriver where DeviceID='{item["DeviceID"].ToString().Replace("\\", "\\\\")}'";
-                var searcher2 = new ManagementObjectSearcher(query2);
+                using var searcher2 = new ManagementObjectSearcher(query2);
                 var collection2 = searcher2.First();
                 var result2 = getDictionaryFromObject(collection2);
                 item.Add("DeviceClass", result2["DeviceClass"]);
@@ -816,19 +816,19 @@ namespace PowerRegister
         public List<Dictionary<string, string>> getMouse()
         {
             var query = "SELECT Name, Caption, DeviceID, Description, PnPDeviceID from Win32_PointingDevice";
-            var searcher = new ManagementObjectSearcher(query);
-            var collection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var collection = searcher.Get();
             var result = getDictionaryFromCollection(collection);
             foreach (var item in result)
             {
                 var query1 = $"select Manufacturer from Win32_PnPEntity where DeviceID='{item["DeviceID"].ToString().Replace("\\", "\\\\")}'";
-                var searcher1 = new ManagementObjectSearcher(query1);
+                using var searcher1 = new ManagementObjectSearcher(query1);
                 var collection1 = searcher1.First();
                 var result1 = getDictionaryFromObject(collection1);
                 item.Add("Manufacturer", result1["Manufacturer"]);
 
                 var query2 = $"select DeviceClass from Win32_PnPSignedDriver where DeviceID='{item["DeviceID"].ToString().Replace("\\", "\\\\")}'";
-                var searcher2 = new ManagementObjectSearcher(query2);
+                using var searcher2 = new ManagementObjectSearcher(query2);
                 var collection2 = searcher2.First();
                 var result2 = getDictionaryFromObject(collection2);
                 item.Add("DeviceClass", result2["DeviceClass"]);
@@ -839,8 +839,8 @@ namespace PowerRegister
         public List<Dictionary<string, string>> getUSBPeripherals()
         {
             var queryString = "SELECT Dependent from Win32_USBControllerDevice";
-            var searcher = new ManagementObjectSearcher(queryString);
-            var collection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(queryString);
+            using var collection = searcher.Get();
             var result = getDictionaryFromCollection(collection);
 
             foreach (var item in result)
@@ -852,9 +852,9 @@ namespace PowerRegister
                 var param = item["Dependent"].ToString().Split('=');
                 param[1] = param[1].Replace('"', ' ').Trim();
                 var query1 = $"select Name, Caption, DeviceID, Description, PNPDeviceID, Manufacturer, Service from Win32_PnPEntity where DeviceID='{param[1].ToString()}'";
-                var searcher1 = new ManagementObjectSearcher(query1);
+                using var searcher1 = new ManagementObjectSearcher(query1);
                 ManagementObject collection1 = searcher1.First();
-                if (collection1["Name"] != null)
+                if (collection1 != null && collection1["Name"] != null)
                 {
                     // && binds tighter than ||. So the "(Standard keyboards)" test only qualifies
                     // "HID Keyboard Device", while the other tests each stand alone. The name
@@ -886,7 +886,7 @@ namespace PowerRegister
                         item.Add("Manufacturer", result1["Manufacturer"]);
 
                         var query2 = $"select DeviceClass from Win32_PnPSignedDriver where DeviceID='{item["DeviceID"].ToString().Replace("\\", "\\\\")}'";
-                        var searcher2 = new ManagementObjectSearcher(query2);
+                        using var searcher2 = new ManagementObjectSearcher(query2);
                         var collection2 = searcher2.First();
                         var result2 = getDictionaryFromObject(collection2);
                         item.Add("DeviceClass", result2["DeviceClass"]);

@@ -108,11 +108,7 @@ namespace PowerRegister {
             RESTART_NO_CRASH = 1 << 0,
             RESTART_NO_HANG = 1 << 1,
             RESTART_NO_PATCH = 1 << 2,
-            /// <summary>
-            /// Unlike the single-bit members above, 9 sets two bits, 1 and 8, so it includes
-            /// RESTART_NO_CRASH when combined or tested.
-            /// </summary>
-            RESTART_NO_REBOOT = 9
+            RESTART_NO_REBOOT = 1 << 3
         }
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         internal static extern uint RegisterApplicationRestart(string pwzCommandLine, RestartFlags dwFlags);
