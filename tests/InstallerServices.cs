@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.Serialization;
 using System.Windows.Threading;
 using UniversalInstaller;
 using UniversalInstaller.Model.Utility;
@@ -11,7 +10,7 @@ namespace Tests
     /// <summary>
     /// The installer's model utilities on the sample manifest, joined as the installer's manager
     /// joins them, for what runs under Mono (no WPF, PowerShell or WMI): the printer data, queue,
-    /// items and state utilities.
+    /// items, state and download utilities.
     /// </summary>
     public class InstallerServices : IViewModelServices
     {
@@ -21,12 +20,14 @@ namespace Tests
         private QueueUtility _queueUtility = new QueueUtility();
         private StateManager _stateManager = new StateManager();
         private PrinterItemsManager _printerItemsManager;
+        private DownloadUtility _downloadUtility;
 
         public InstallerServices()
         {
             _printerDataUtility = new PrinterDataUtility(this);
             _printerDataUtility.InitializeFromFile(Manifest);
             _printerItemsManager = new PrinterItemsManager(this, Dispatcher.CurrentDispatcher);
+            _downloadUtility = new DownloadUtility(_printerDataUtility);
         }
 
         public PrinterItemsManager GetPrinterItemsManager() { return _printerItemsManager; }
@@ -34,11 +35,7 @@ namespace Tests
         public PrinterDataUtility GetPrinterDataUtility() { return _printerDataUtility; }
         public StateManager GetStateManager() { return _stateManager; }
         public InstallationUtility GetInstallationUtility() { return null; }
-        /// <summary>
-        /// Only its unpack folder (none yet) is read here; a constructed one would start a
-        /// PowerShell query, which Mono lacks.
-        /// </summary>
-        public DownloadUtility GetDownloadUtility() { return (DownloadUtility)FormatterServices.GetUninitializedObject(typeof(DownloadUtility)); }
+        public DownloadUtility GetDownloadUtility() { return _downloadUtility; }
         public DiscoveryUtility GetDiscoveryUtility() { return null; }
         public QueueUtility GetQueueUtility() { return _queueUtility; }
         public IContentContainer GetContentContainer() { return null; }

@@ -134,6 +134,16 @@ namespace Tests
         }
 
         [Fact]
+        public void DriverThatCannotBeDownloadedIsNotGivenToTheInstall()
+        {
+            PrinterItem lobby = Printer("Lobby", "10.0.0.5");
+            string driverPath = null;
+            Assert.True(services.GetDownloadUtility().NeedToInstallDriver(lobby));
+            Assert.False(services.GetDownloadUtility().GetDriver(new InstallationItem(lobby), ref driverPath));
+            Assert.Null(driverPath);
+        }
+
+        [Fact]
         public void StateStackGoesBackUntilItWasCleared()
         {
             StateManager manager = services.GetStateManager();

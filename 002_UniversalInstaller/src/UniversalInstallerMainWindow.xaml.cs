@@ -122,6 +122,8 @@ namespace UniversalInstaller
 			ContentContainer.Children.Add(content as UserControl);
 			if (content.IsExpandedView())
 			{
+				// Drops the height a finished ResetContentSize animation still holds.
+				ContentRow.BeginAnimation(RowDefinition.HeightProperty, null);
 				ContentRow.Height = new GridLength(_contentControlHeight + 55);
 			}
 			_currentView = content;

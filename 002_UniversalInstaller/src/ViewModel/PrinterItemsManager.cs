@@ -225,7 +225,8 @@ namespace UniversalInstaller.ViewModel
                     if (printerItem.Status != PrinterItem.PrinterItemStatus.PREVIOUSLY_INSTALLED)
                     {
                         printerItem.IsSelected = true;
-                        _selectedPrinterItems.Add(printerItem);
+                        if (!_selectedPrinterItems.Contains(printerItem))
+                            _selectedPrinterItems.Add(printerItem);
                         NotifyPrinterSelectionChangedListeners(_selectedPrinterItems);
                     }
                     return;

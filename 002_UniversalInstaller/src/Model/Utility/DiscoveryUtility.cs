@@ -155,6 +155,8 @@ namespace UniversalInstaller.Model.Utility
         /// </summary>
         public void Dispose()
         {
+            _dispatcherTimer.Stop();
+            _dispatcherTimer.Tick -= OnDispatcherTimerTick;
             if (_deviceDiscoveryClr != null)
             {
                 _deviceDiscoveryClr.ShutDownClr();

@@ -46,7 +46,14 @@ namespace UniversalInstaller.Model.Utility
             // Get drivers currently on system
             _backgroundGetPrintersThread = new Thread(() =>
             {
-                GetInstalledPrinterDrivers();
+                try
+                {
+                    GetInstalledPrinterDrivers();
+                }
+                catch
+                {
+                    // A failed driver query leaves the list as far as it got; NeedToInstallDriver then installs
+                }
             });
 
             _backgroundGetPrintersThread.Start();
@@ -306,6 +313,10 @@ namespace UniversalInstaller.Model.Utility
                         return false;
                     }
                 }
+                else
+                {
+                    return false;
+                }
 
                 return true;
             }
@@ -370,7 +381,7 @@ namespace UniversalInstaller.Model.Utility
         /// </summary>
         private bool LoadFileFromObrefenDotCom(String webPageUri, String sFileNameIncludingDownloadPath)
         {
-            System.Net.WebClient webClient = new System.Net.WebClient();
+            using System.Net.WebClient webClient = new System.Net.WebClient();
 
             try
             {

@@ -252,10 +252,10 @@ namespace UniversalInstaller.Model.Utility
 
         private void PrintTestPage(InstallationItem printerItem)
         { 
-            ManagementObjectSearcher printersSearcher = new ManagementObjectSearcher
+            using ManagementObjectSearcher printersSearcher = new ManagementObjectSearcher
           ("SELECT * FROM Win32_Printer");
 
-            ManagementObjectCollection searchCollection = printersSearcher.Get();
+            using ManagementObjectCollection searchCollection = printersSearcher.Get();
 
             foreach (ManagementObject printer in searchCollection)
             {
@@ -272,10 +272,10 @@ namespace UniversalInstaller.Model.Utility
 
         private void SetPrinterAsDefault(InstallationItem printerItem)
         {
-            ManagementObjectSearcher printersSearcher = new ManagementObjectSearcher
+            using ManagementObjectSearcher printersSearcher = new ManagementObjectSearcher
           ("SELECT * FROM Win32_Printer");
 
-            ManagementObjectCollection searchCollection = printersSearcher.Get();
+            using ManagementObjectCollection searchCollection = printersSearcher.Get();
 
             foreach (ManagementObject printer in searchCollection)
             {
@@ -292,10 +292,10 @@ namespace UniversalInstaller.Model.Utility
 
         private void SharePrinter(InstallationItem printerItem)
         {
-            ManagementObjectSearcher printersSearcher = new ManagementObjectSearcher
+            using ManagementObjectSearcher printersSearcher = new ManagementObjectSearcher
           ("SELECT * FROM Win32_Printer");
 
-            ManagementObjectCollection searchCollection = printersSearcher.Get();
+            using ManagementObjectCollection searchCollection = printersSearcher.Get();
 
             foreach (ManagementObject printer in searchCollection)
             {
@@ -339,7 +339,7 @@ namespace UniversalInstaller.Model.Utility
             for (int i = 0; i < results.Count; i++)
             {
                 string portName = results[i].Members["PortName"].Value.ToString();
-                if (portName.Contains("USB"))
+                if (portName.Contains("USB") && results[i].Members["Name"].Value.ToString() == printerItem.PrinterItem.QueueName)
                 {
                     try
                     {
@@ -452,7 +452,7 @@ namespace UniversalInstaller.Model.Utility
             string file = sFileDownloadLocation;
             file += "\\" + GetElementValueForPdl(printerItem, "InfFile");
 
-            Process p = new Process();
+            using Process p = new Process();
             p.StartInfo.UseShellExecute = false;
             p.StartInfo.CreateNoWindow = true;
             p.StartInfo.Arguments = "-a \"" + file + "\"";
@@ -518,7 +518,7 @@ namespace UniversalInstaller.Model.Utility
             if (success == false)
                 return false;
 
-            Process p = new Process();
+            using Process p = new Process();
             p.StartInfo.UseShellExecute = true;
             p.StartInfo.FileName = sFileName;
             p.StartInfo.Arguments = "/qn";
@@ -540,11 +540,16 @@ namespace UniversalInstaller.Model.Utility
 
         private Collection<PSObject> InvokeCurrentPowerShellCommand()
         {
-            // assign Powershell Commands Output into Collection of type PSObject
-            var psOutput = PowerShellConsole.Invoke();
-            // Clear Commands
-            PowerShellConsole.Commands.Clear();
-            return psOutput;
+            try
+            {
+                // assign Powershell Commands Output into Collection of type PSObject
+                return PowerShellConsole.Invoke();
+            }
+            finally
+            {
+                // Clear Commands, also after a command that throws
+                PowerShellConsole.Commands.Clear();
+            }
         }
         
 
@@ -597,6 +602,7 @@ namespace UniversalInstaller.Model.Utility
         {
             _isDisposing = true;
             _isRequestingExit = true;
+            PowerShellConsole.Dispose();
         }
     }
 

@@ -160,7 +160,7 @@ namespace UniversalInstaller.Model.Utility
                 {
                     return true;
                 }
-                else if (sysObjectId.StartsWith(supportedObjectId)) //handles loadable sysObjectIds
+                else if (sysObjectId.StartsWith(supportedObjectId + ".")) //handles loadable sysObjectIds
                     return true;
             }
 

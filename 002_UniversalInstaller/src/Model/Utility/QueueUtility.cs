@@ -29,8 +29,8 @@ namespace UniversalInstaller.Model.Utility
 
             try
             {
-                ManagementObjectSearcher printerSearch = new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
-                ManagementObjectCollection printerCollection = printerSearch.Get();
+                using ManagementObjectSearcher printerSearch = new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
+                using ManagementObjectCollection printerCollection = printerSearch.Get();
 
                 foreach (ManagementObject printer in printerCollection)
                 {

@@ -97,13 +97,14 @@ namespace UniversalInstaller.Model.Utility
                 ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_TCPIPPrinterPort");
 
                 // For WMI query
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
 
                 string sPortName, sHostAddress;
 
                 try
                 {
-                    foreach (ManagementObject current in searcher.Get())
+                    using ManagementObjectCollection ports = searcher.Get();
+                    foreach (ManagementObject current in ports)
                     {
                         sPortName = current["Name"].ToString();
                         sHostAddress = current["HostAddress"].ToString();

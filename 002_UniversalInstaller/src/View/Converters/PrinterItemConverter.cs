@@ -253,11 +253,11 @@ namespace UniversalInstaller.View.Converters
                 switch (state)
                 {
                     case InstallationItem.State.WAITING:
-                        return 0;
+                        return 0d;
                     case InstallationItem.State.COMPLETED_WITH_ERRORS:
-                        return 0;
+                        return 0d;
                     case InstallationItem.State.SUCCESSFULLY_COMPLETED:
-                        return 0;   
+                        return 0d;   
                     case InstallationItem.State.INSTALLING_DESKTOP_APP :
                         return 80d;
                     case InstallationItem.State.INSTALLING_DRIVER :
@@ -266,7 +266,7 @@ namespace UniversalInstaller.View.Converters
                         return 560d;
                 }
                 // States not listed, including any added later, give a width of 0.
-                return 0;
+                return 0d;
             }
             return null;  
         }

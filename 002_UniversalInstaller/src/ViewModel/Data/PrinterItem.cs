@@ -75,6 +75,8 @@ namespace UniversalInstaller.ViewModel.Data
                 {
                     _name = value;
                     OnPropertyChanged("Name");
+                    DeviceNamePlusIP = CombineDeviceNameAndIpAddress();
+                    OnPropertyChanged("DeviceNamePlusIP");
                 }
             }
         }
@@ -144,7 +146,7 @@ namespace UniversalInstaller.ViewModel.Data
                 if(_IpAddress != value)
                 {
                     _IpAddress = value;
-                    // Recomputed only when the address changes.
+                    // Recomputed when the address or the name changes.
                     DeviceNamePlusIP = CombineDeviceNameAndIpAddress();
                     OnPropertyChanged("DeviceNamePlusIP");
                 }
