@@ -32,12 +32,10 @@ namespace daltaza
 		// Run the service and return results
 		private static bool RunService(string[] serviceArgs)
 		{
-			ServiceController svcCntrl;
-
 			try
 			{
 				AppLog.Logger.Trace("Getting an instance of service {0}", SERVICE_NAME);
-				svcCntrl = new ServiceController(SERVICE_NAME);
+				using ServiceController svcCntrl = new ServiceController(SERVICE_NAME);
 
 				AppLog.Logger.Trace("Attempting to start service with arguments <{0}>",
 					string.Join(",", serviceArgs)
