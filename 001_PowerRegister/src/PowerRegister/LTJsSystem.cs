@@ -292,7 +292,6 @@ namespace PowerRegister
                 // "DISPLAY\DEL4026\5&ABC&0&UID1" becomes "5&ABC&0&UID1". The LIKE pattern matches
                 // every PnP entity whose PNPDeviceID contains that text; a monitor without one has none.
                 string PartialSignature = DeviceID.Substring(DeviceID.LastIndexOf('\\') + 1);
-                PartialSignature = PartialSignature.Replace("\\", "");
 
                 // Keys run "hardware_0", "hardware_1" and so on, in the same order as the
                 // "settings" list.
@@ -319,7 +318,6 @@ namespace PowerRegister
                 // Same suffix extraction as for monitors, using the video controller's
                 // PNPDeviceID.
                 string PartialSignature = DeviceID.Substring(DeviceID.LastIndexOf('\\') + 1);
-                PartialSignature = PartialSignature.Replace("\\", "");
 
                 videoCardFullDescription["hardware_" + i.ToString()] = PartialSignature.Length == 0 ? new List<Dictionary<string, string>>() : WmiQuery("SELECT * FROM Win32_PnPEntity where PNPDeviceID like '%" + PartialSignature + "%'");
                 i++;
