@@ -104,13 +104,11 @@ namespace daltaza
 
 			if (!Directory.Exists(path)) Directory.CreateDirectory(path);
 
-			string filename = prod + "_offlinereg.dat";
-			string pathFilename = Path.Combine(path, filename);
-			return pathFilename;
+			return Path.Combine(path, prod + "_offlinereg.dat");
 		}
 
 
-		/* -----------------   AviataJs Updater Methods  ---------------- */
+		/* -----------------   TalranixJsUpdater Methods  ---------------- */
 		public static bool LaunchUpdater(Dictionary<string, string> updateInfo)
 		{
 			return ServiceHelper.LaunchUpdater(updateInfo["filename"]);

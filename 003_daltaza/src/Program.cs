@@ -14,7 +14,7 @@ namespace daltaza
 			// Custom namespace for obrefen is "daltaza"
 			TalranixJsBridge.AppNamespace = "daltaza";
 
-			// File-launching callback to be used on operations like AviataJsUpdater (see KickstartOperations.cs)
+			// File-launching callback to be used on operations like TalranixJsUpdater (see KickstartOperations.cs)
 			TalranixJsUpdater.LaunchUpdaterFile = KickstartOperations.LaunchUpdater;
 
 			// Create the main window for the Lunch Tray
@@ -43,8 +43,7 @@ namespace daltaza
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
 
-			Program aviataContext = new Program();
-			Application.Run(aviataContext);
+			Application.Run(new Program());
 		}
 	}
 }
