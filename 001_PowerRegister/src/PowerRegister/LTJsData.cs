@@ -26,7 +26,7 @@ namespace PowerRegister
             sharedSettings = LoadSettings(sharedSettings, SettingsType.Shared);
         }
 
-        // wefbview_ interface to read and write user specific data
+        // webview_ interface to read and write user specific data
         public string GetUserField(string name)
         {
             if (userSettings.ContainsKey(name))
@@ -51,7 +51,7 @@ namespace PowerRegister
             }
         }
 
-        // wefbview_ interface to read and write shared (company) data
+        // webview_ interface to read and write shared (company) data
         public string GetSharedField(string name)
         {
             if (!String.IsNullOrEmpty(name) && sharedSettings.ContainsKey(name))
@@ -82,7 +82,6 @@ namespace PowerRegister
         protected FileInfo GetSettingsFileFullPath(SettingsType settingsSource, bool createFolderIfNotExists)
         {
             string settingsFolder = String.Empty;
-            string fullPathSettingsFile = String.Empty;
             string settingsFile = ConfigurationManager.AppSettings["APP_PROD"];
             if (settingsFile == null)
             {
@@ -100,19 +99,19 @@ namespace PowerRegister
             Environment.SpecialFolder folderType = (settingsSource == SettingsType.Shared) ? Environment.SpecialFolder.CommonApplicationData : Environment.SpecialFolder.LocalApplicationData;
 
             string productFolder = Path.Combine(Environment.GetFolderPath(folderType), "Talranix\\PowerRegister");
-            fullPathSettingsFile = Path.Combine(productFolder, companyName);
+            settingsFolder = Path.Combine(productFolder, companyName);
 
-            if (!Directory.Exists(fullPathSettingsFile))
+            if (!Directory.Exists(settingsFolder))
             {
                 if (createFolderIfNotExists)
                 {
                     try
                     {
-                        Directory.CreateDirectory(fullPathSettingsFile);
+                        Directory.CreateDirectory(settingsFolder);
                     }
                     catch (Exception e)
                     {
-                        AppLog.Logger.Trace("Unable to create settings folder {0}: {1}", fullPathSettingsFile, e.Message);
+                        AppLog.Logger.Trace("Unable to create settings folder {0}: {1}", settingsFolder, e.Message);
                         return null;
                     }
                 }
@@ -120,7 +119,7 @@ namespace PowerRegister
 
             string fullFilename = settingsFile + ".aus"; // Talranix User Settings
 
-            return new FileInfo(Path.Combine(fullPathSettingsFile, fullFilename));
+            return new FileInfo(Path.Combine(settingsFolder, fullFilename));
         }
 
 

@@ -253,7 +253,7 @@ namespace PowerRegister
 
 
 
-        // web_view interface to manage windows tasks
+        // webview_ interface to manage windows tasks
         public object webview_createtask(string args)
         {
             JavaScriptSerializer js = new JavaScriptSerializer();
@@ -262,7 +262,7 @@ namespace PowerRegister
             try
             {
                 cfg = js.Deserialize<Dictionary<string, object>>(args);
-                AppLog.Logger.Trace("JS called createTask({0})", args.ToString());
+                AppLog.Logger.Trace("JS called createTask({0})", args);
                 jsTaskManager.CreateTask(cfg);
             }
             catch (Exception e)
@@ -344,10 +344,10 @@ namespace PowerRegister
         {
             AppLog.Logger.Trace("JS running WMI query >>{0}<<", wql);
 
-            List<Dictionary<string, string>> m = jsSystem.WmiQuery(wql);
-            AppLog.Logger.Trace("WMI query returned {0} rows", m.Count.ToString());
+            List<Dictionary<string, string>> rows = jsSystem.WmiQuery(wql);
+            AppLog.Logger.Trace("WMI query returned {0} rows", rows.Count.ToString());
 
-            return m;
+            return rows;
         }
 
 
@@ -689,8 +689,7 @@ namespace PowerRegister
 
                 // trying to read registry values from a few likely locations.
                 string readValue = "";
-                object regResult = null;
-                regResult = Microsoft.Win32.Registry.GetValue(canonicalSubkey32, paramname, "");
+                object regResult = Microsoft.Win32.Registry.GetValue(canonicalSubkey32, paramname, "");
                 if (regResult != null) { readValue = regResult.ToString(); }
                 if (readValue.Trim().Length == 0)
                 {

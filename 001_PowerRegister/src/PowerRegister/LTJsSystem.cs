@@ -35,7 +35,7 @@ namespace PowerRegister
             try
             {
                 // Malformed JSON is logged and rethrown to the caller.
-                map = (Dictionary<string, object>)ser.Deserialize<Dictionary<string, object>>(JSON);
+                map = ser.Deserialize<Dictionary<string, object>>(JSON);
             }
             catch (Exception e)
             {
@@ -213,7 +213,7 @@ namespace PowerRegister
             // Both bounds are exclusive. With minTime 60000 and maxTime 600000, an idle time of
             // exactly 60000 ms is not idle. A fullscreen foreground window or a hidden desktop
             // makes this return true whatever the idle time is.
-            return ((idleTime > minTime && idleTime < maxTime) || fullScreen || !desktopShowing) ? true : false;
+            return (idleTime > minTime && idleTime < maxTime) || fullScreen || !desktopShowing;
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace PowerRegister
         /// version, serialnumber, productname, vendorname.</returns>
         public Dictionary<string,string> GetUsbFullDescription()
         {
-            Dictionary<string, string> usbFullDescription = new Dictionary<string, string>(); ;
+            Dictionary<string, string> usbFullDescription = new Dictionary<string, string>();
 
             IntPtr usbDataPointer;
             string str = "";
@@ -285,7 +285,7 @@ namespace PowerRegister
             displayFullDescription["settings"] = WmiQuery("SELECT * FROM Win32_DesktopMonitor");
 
             int i = 0;
-            foreach (var setting in (List<Dictionary<string, string>>)displayFullDescription["settings"])
+            foreach (var setting in displayFullDescription["settings"])
             { 
                 string DeviceID =  setting["PNPDeviceID"] ?? "";
                 // This keeps the part after the last backslash (the whole ID when it has none), so
@@ -312,7 +312,7 @@ namespace PowerRegister
             videoCardFullDescription["settings"] = WmiQuery("SELECT * FROM Win32_VideoController");
 
             int i = 0;
-            foreach (var setting in (List<Dictionary<string, string>>)videoCardFullDescription["settings"])
+            foreach (var setting in videoCardFullDescription["settings"])
             {
                 string DeviceID = setting["PNPDeviceID"] ?? "";
                 // Same suffix extraction as for monitors, using the video controller's
@@ -339,18 +339,18 @@ namespace PowerRegister
 
             // Reading Count runs the query, and the foreach enumerates the results again.
             List<Dictionary<string, string>> result = new List<Dictionary<string, string>>(collection.Count);
-            foreach (ManagementObject share in collection)
+            foreach (ManagementObject mo in collection)
             {
-                Dictionary<string, string> properties = new Dictionary<string, string>(share.Properties.Count);
-                foreach (var prop in share.Properties)
+                Dictionary<string, string> properties = new Dictionary<string, string>(mo.Properties.Count);
+                foreach (var prop in mo.Properties)
                 {
                     if (prop.Value != null)
                     {
-                        properties[(prop.Name)] = (prop.Value.ToString());
+                        properties[prop.Name] = prop.Value.ToString();
                     }
                     else
                     {
-                        properties[(prop.Name)] = null;
+                        properties[prop.Name] = null;
                     }
                 }
                 result.Add(properties);
@@ -429,9 +429,8 @@ namespace PowerRegister
         /// <returns>The locale code of the system's default UI language.</returns>
         public string GetSystemLocale()
         {
-            // 85 matches LOCALE_NAME_MAX_LENGTH. A return of 0 means failure, and the app locale
-            // is used instead.
-            StringBuilder sb = new StringBuilder(85);
+            // A return of 0 means failure, and the app locale is used instead.
+            StringBuilder sb = new StringBuilder(NativeMethods.LOCALE_NAME_MAX_LENGTH);
             int retVal = NativeMethods.GetUserDefaultLocaleName(sb, sb.Capacity);
             if (retVal > 0)
             {
@@ -794,18 +793,18 @@ namespace PowerRegister
             {
                 // Backslashes are doubled because WQL string literals treat '\' as an escape
                 // character. Without this, a DeviceID like "HID\VID_..." would not match.
-                var query1 = $"select Manufacturer from Win32_PnPEntity where DeviceID='{item["DeviceID"].ToString().Replace("\\", "\\\\")}'";
+                var query1 = $"select Manufacturer from Win32_PnPEntity where DeviceID='{item["DeviceID"].Replace("\\", "\\\\")}'";
                 using var searcher1 = new ManagementObjectSearcher(query1);
-                var collection1 = searcher1.First();
-                var result1 = getDictionaryFromObject(collection1);
+                var pnpEntity = searcher1.First();
+                var result1 = getDictionaryFromObject(pnpEntity);
                 item.Add("Manufacturer", result1["Manufacturer"]);
 
                 // Win32_PnPSignedDriver is matched on the same escaped DeviceID to get the device
                 // class.
-                var query2 = $"select DeviceClass from Win32_PnPSignedDriver where DeviceID='{item["DeviceID"].ToString().Replace("\\", "\\\\")}'";
+                var query2 = $"select DeviceClass from Win32_PnPSignedDriver where DeviceID='{item["DeviceID"].Replace("\\", "\\\\")}'";
                 using var searcher2 = new ManagementObjectSearcher(query2);
-                var collection2 = searcher2.First();
-                var result2 = getDictionaryFromObject(collection2);
+                var signedDriver = searcher2.First();
+                var result2 = getDictionaryFromObject(signedDriver);
                 item.Add("DeviceClass", result2["DeviceClass"]);
             }
             return result;
@@ -819,16 +818,16 @@ namespace PowerRegister
             var result = getDictionaryFromCollection(collection);
             foreach (var item in result)
             {
-                var query1 = $"select Manufacturer from Win32_PnPEntity where DeviceID='{item["DeviceID"].ToString().Replace("\\", "\\\\")}'";
+                var query1 = $"select Manufacturer from Win32_PnPEntity where DeviceID='{item["DeviceID"].Replace("\\", "\\\\")}'";
                 using var searcher1 = new ManagementObjectSearcher(query1);
-                var collection1 = searcher1.First();
-                var result1 = getDictionaryFromObject(collection1);
+                var pnpEntity = searcher1.First();
+                var result1 = getDictionaryFromObject(pnpEntity);
                 item.Add("Manufacturer", result1["Manufacturer"]);
 
-                var query2 = $"select DeviceClass from Win32_PnPSignedDriver where DeviceID='{item["DeviceID"].ToString().Replace("\\", "\\\\")}'";
+                var query2 = $"select DeviceClass from Win32_PnPSignedDriver where DeviceID='{item["DeviceID"].Replace("\\", "\\\\")}'";
                 using var searcher2 = new ManagementObjectSearcher(query2);
-                var collection2 = searcher2.First();
-                var result2 = getDictionaryFromObject(collection2);
+                var signedDriver = searcher2.First();
+                var result2 = getDictionaryFromObject(signedDriver);
                 item.Add("DeviceClass", result2["DeviceClass"]);
             }
             return result;
@@ -847,33 +846,33 @@ namespace PowerRegister
                 // ...Win32_PnPEntity.DeviceID="USB\\VID_...". The text after the first '=' is the
                 // quoted DeviceID, with its backslashes already doubled. The quotes are turned
                 // into spaces and trimmed away, and the remaining text is used as-is in the query.
-                var param = item["Dependent"].ToString().Split('=');
+                var param = item["Dependent"].Split('=');
                 param[1] = param[1].Replace('"', ' ').Trim();
-                var query1 = $"select Name, Caption, DeviceID, Description, PNPDeviceID, Manufacturer, Service from Win32_PnPEntity where DeviceID='{param[1].ToString()}'";
+                var query1 = $"select Name, Caption, DeviceID, Description, PNPDeviceID, Manufacturer, Service from Win32_PnPEntity where DeviceID='{param[1]}'";
                 using var searcher1 = new ManagementObjectSearcher(query1);
-                ManagementObject collection1 = searcher1.First();
-                if (collection1 != null && collection1["Name"] != null)
+                ManagementObject pnpEntity = searcher1.First();
+                if (pnpEntity != null && pnpEntity["Name"] != null)
                 {
                     // && binds tighter than ||. So the "(Standard keyboards)" test only qualifies
                     // "HID Keyboard Device", while the other tests each stand alone. The name
                     // tests ignore case using the current culture.
-                    if (collection1["Name"].ToString() == "USB Printing Support" ||
-                        collection1["Name"].ToString() == "USB Input Device" ||
-                        collection1["Name"].ToString() == "USB Root Hub" ||
-                        collection1["Name"].ToString() == "USB Composite Device" ||
-                        collection1["Name"].ToString() == "HID-compliant mouse" ||
-                        collection1["Name"].ToString() == "Generic USB Hub" ||
-                        collection1["Name"].ToString() == "HID Keyboard Device" && collection1["Manufacturer"] != null && collection1["Manufacturer"].ToString() == "(Standard keyboards)" ||
-                        collection1["Manufacturer"] != null && collection1["Manufacturer"].ToString() == "(Standard disk drives)" ||
-                        collection1["Service"] != null && collection1["Service"].ToString() == "mouhid" ||
-                        collection1["Name"].ToString().IndexOf("mouse", StringComparison.CurrentCultureIgnoreCase) != -1 ||
-                        collection1["Name"].ToString().IndexOf("keyboard", StringComparison.CurrentCultureIgnoreCase) != -1 ||
-                        collection1["Name"].ToString().IndexOf("scanner", StringComparison.CurrentCultureIgnoreCase) != -1 ||
-                        collection1["Name"].ToString().IndexOf("camera", StringComparison.CurrentCultureIgnoreCase) != -1 ||
-                        collection1["Name"].ToString().IndexOf("webcam", StringComparison.CurrentCultureIgnoreCase) != -1)
+                    if (pnpEntity["Name"].ToString() == "USB Printing Support" ||
+                        pnpEntity["Name"].ToString() == "USB Input Device" ||
+                        pnpEntity["Name"].ToString() == "USB Root Hub" ||
+                        pnpEntity["Name"].ToString() == "USB Composite Device" ||
+                        pnpEntity["Name"].ToString() == "HID-compliant mouse" ||
+                        pnpEntity["Name"].ToString() == "Generic USB Hub" ||
+                        pnpEntity["Name"].ToString() == "HID Keyboard Device" && pnpEntity["Manufacturer"] != null && pnpEntity["Manufacturer"].ToString() == "(Standard keyboards)" ||
+                        pnpEntity["Manufacturer"] != null && pnpEntity["Manufacturer"].ToString() == "(Standard disk drives)" ||
+                        pnpEntity["Service"] != null && pnpEntity["Service"].ToString() == "mouhid" ||
+                        pnpEntity["Name"].ToString().IndexOf("mouse", StringComparison.CurrentCultureIgnoreCase) != -1 ||
+                        pnpEntity["Name"].ToString().IndexOf("keyboard", StringComparison.CurrentCultureIgnoreCase) != -1 ||
+                        pnpEntity["Name"].ToString().IndexOf("scanner", StringComparison.CurrentCultureIgnoreCase) != -1 ||
+                        pnpEntity["Name"].ToString().IndexOf("camera", StringComparison.CurrentCultureIgnoreCase) != -1 ||
+                        pnpEntity["Name"].ToString().IndexOf("webcam", StringComparison.CurrentCultureIgnoreCase) != -1)
                     {
 
-                        var result1 = getDictionaryFromObject(collection1);
+                        var result1 = getDictionaryFromObject(pnpEntity);
                         // Only matching devices receive these extra keys. Any other entry keeps
                         // just "Dependent" and is removed below.
                         item.Add("Name", result1["Name"]);
@@ -883,10 +882,10 @@ namespace PowerRegister
                         item.Add("PNPDeviceID", result1["PNPDeviceID"]);
                         item.Add("Manufacturer", result1["Manufacturer"]);
 
-                        var query2 = $"select DeviceClass from Win32_PnPSignedDriver where DeviceID='{item["DeviceID"].ToString().Replace("\\", "\\\\")}'";
+                        var query2 = $"select DeviceClass from Win32_PnPSignedDriver where DeviceID='{item["DeviceID"].Replace("\\", "\\\\")}'";
                         using var searcher2 = new ManagementObjectSearcher(query2);
-                        var collection2 = searcher2.First();
-                        var result2 = getDictionaryFromObject(collection2);
+                        var signedDriver = searcher2.First();
+                        var result2 = getDictionaryFromObject(signedDriver);
                         item.Add("DeviceClass", result2["DeviceClass"]);
                     }
                 }
@@ -912,10 +911,10 @@ namespace PowerRegister
             // Every property is copied as a string. Null WMI values are kept as null keys rather
             // than being dropped.
             var result = new List<Dictionary<string, string>>(moc.Count);
-            foreach (var share in moc)
+            foreach (var mo in moc)
             {
-                var dictO = new Dictionary<string, string>(share.Properties.Count);
-                foreach (var prop in share.Properties)
+                var dictO = new Dictionary<string, string>(mo.Properties.Count);
+                foreach (var prop in mo.Properties)
                 {
                     if (prop.Value != null)
                     {
