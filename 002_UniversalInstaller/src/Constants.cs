@@ -1,5 +1,4 @@
 using System;
-using mt = VersionAndDate.VersionAndDate;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Management;
@@ -20,6 +19,6 @@ namespace UniversalInstaller
         /// Built from the unterminated platform version, so the name reads "Obrefen Print
         /// Experience 4.1" with no embedded NUL.
         /// </summary>
-        public static String PRINT_EXPERIENCE_VERSIONED_NAME = "Obrefen Print Experience " + mt.XVERSION_PLATFORM_VERSION_STRING;       
+        public static String PRINT_EXPERIENCE_VERSIONED_NAME = "Obrefen Print Experience " + VersionAndDate.VersionAndDate.XVERSION_PLATFORM_VERSION_STRING;       
     }
 }

@@ -81,9 +81,8 @@ namespace UniversalInstaller
 			{
 				InitializeComponent();
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				string msg = e.Message;
 				System.Environment.Exit(0);
 			}
 

@@ -389,9 +389,9 @@ namespace UniversalInstaller.ViewModel
 
         private void NotifyPrinterItemsChangedListeners(PrinterItem item, PrinterItemsChangedReason reason)
         {
-            foreach (IPrinterItemsChangedListener printerItemsChangedListenedr in _printerItemsChangedListeners)
+            foreach (IPrinterItemsChangedListener printerItemsChangedListener in _printerItemsChangedListeners)
             {
-                printerItemsChangedListenedr.OnPrinterItemsChanged(item, reason);
+                printerItemsChangedListener.OnPrinterItemsChanged(item, reason);
             }
         }
 

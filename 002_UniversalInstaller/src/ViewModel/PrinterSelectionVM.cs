@@ -47,16 +47,14 @@ namespace UniversalInstaller.ViewModel
 
         public ObservableCollection<PrinterItem> DiscoveredPrinters { get; private set; }
 
-        // VIEW_CALLABLE OnManualSelection
-        //"Called when the the manual select button is pressed"
+        // Called when the manual select button is pressed
         public void OnManualSelection()
         {
             _viewModelServices.GetStateManager().GoToState(StateManager.UniversalInstallerState.MANUAL_SELECTION, true);
         }
 
-        // VIEW_CALLABLE OnEditQueue
-        //"Called when a user wants to edit the queue name param PrinterItem the printer you'd like to edit the queue for"
-       //"E.G OnEditQueue(PrinterSelectionVM.DiscoveredPrinters[0])"
+        // Called when a user wants to edit the queue name param PrinterItem the printer you'd like to edit the queue for
+        // E.G OnEditQueue(PrinterSelectionVM.DiscoveredPrinters[0])
         public void OnEditQueue(PrinterItem printerItem)
         {
             // Stores the printer before the state change so it is already set when queue details

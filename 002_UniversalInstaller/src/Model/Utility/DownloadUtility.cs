@@ -22,7 +22,7 @@ namespace UniversalInstaller.Model.Utility
         private PrinterDataUtility _printerDataUtility = null;
         private bool m_is64 = false;
 
-        private string _pathToTempFolder;    //AKA -- %programdata%\Xerox\UniversalInstaller\temp\
+        private string _pathToTempFolder;    //AKA -- %programdata%\Obrefen\UniversalInstaller\temp\
         private string _pathToTestManifestFolder;  // AKA --> <Whatever path is next to the exe>\_Artifacts\
 
         PowerShell PowerShellConsole = PowerShell.Create();
@@ -197,18 +197,18 @@ namespace UniversalInstaller.Model.Utility
             {
                 try
                 {
-                    List<Tuple<string, string>> TEMPdriverNamesDesiredInInstall = new List<Tuple<string, string>>();
+                    List<Tuple<string, string>> driverNamesDesiredInInstall = new List<Tuple<string, string>>();
 
                     foreach (XElement driver in driverToInstall.PrinterModelInfoFromManifest.Descendants("Driver"))
                     {
-                        TEMPdriverNamesDesiredInInstall.Add(new Tuple<string, string>(driver.Element("Name").Value, driver.Element("DriverPdl").Value));
+                        driverNamesDesiredInInstall.Add(new Tuple<string, string>(driver.Element("Name").Value, driver.Element("DriverPdl").Value));
                     }
 
                     foreach (var driverInstalled in _installedPrinterDrivers)
                     {
                         string sInstalledDriverNameToCompare = driverInstalled.Item1;
 
-                        foreach (Tuple<string, string> driverNameInInstall in TEMPdriverNamesDesiredInInstall)
+                        foreach (Tuple<string, string> driverNameInInstall in driverNamesDesiredInInstall)
                         {
                             string sDesiredDriverNameToCompare = driverNameInInstall.Item1;
 

@@ -103,10 +103,10 @@ namespace UniversalInstaller.Model.Utility
 
                 Boolean bDeviceInstallCompleteSuccessfully = true;
 
-                Boolean bForInstallScreen = printerItem.PrinterItem.Status ==
+                Boolean bForUpdateScreen = printerItem.PrinterItem.Status ==
                     PrinterItem.PrinterItemStatus.WAITING_TO_UPDATE;
 
-                SetPrinterItemStatus(printerItem, bForInstallScreen ? PrinterItem.PrinterItemStatus.UPDATING : PrinterItem.PrinterItemStatus.INSTALLING);
+                SetPrinterItemStatus(printerItem, bForUpdateScreen ? PrinterItem.PrinterItemStatus.UPDATING : PrinterItem.PrinterItemStatus.INSTALLING);
 
                 if (_viewModelServices.GetDownloadUtility().NeedToInstallDesktopApplication(printerItem.PrinterItem.PrinterModelInfoFromManifest))
                 {
@@ -136,7 +136,7 @@ namespace UniversalInstaller.Model.Utility
                 this.SetPrinterItemState(printerItem, InstallationItem.State.INSTALLING_DRIVER);
                 Boolean isDriverinstallSuccess = true;
 
-                if (bForInstallScreen == true)
+                if (bForUpdateScreen == true)
                 {
                     string driverName = _viewModelServices.GetStatusUtility().GetDriverForQueue(printerItem.PrinterItem.QueueName);
                     PrinterOptions.PDL type = GetPDLForDriver(driverName);
@@ -175,7 +175,7 @@ namespace UniversalInstaller.Model.Utility
 
                 if (isDriverinstallSuccess)
                 {
-                    if (bForInstallScreen == false)
+                    if (bForUpdateScreen == false)
                     {
 
                         //Continue (not abort) installation if driver install was successful
@@ -226,12 +226,12 @@ namespace UniversalInstaller.Model.Utility
                 if (bDeviceInstallCompleteSuccessfully)
                 {
                     SetPrinterItemState(printerItem, InstallationItem.State.SUCCESSFULLY_COMPLETED);
-                    SetPrinterItemStatus(printerItem, bForInstallScreen ? PrinterItem.PrinterItemStatus.UPDATE_COMPLETE : PrinterItem.PrinterItemStatus.INSTALL_COMPLETE);
+                    SetPrinterItemStatus(printerItem, bForUpdateScreen ? PrinterItem.PrinterItemStatus.UPDATE_COMPLETE : PrinterItem.PrinterItemStatus.INSTALL_COMPLETE);
                 }
                 else
                 {
                     SetPrinterItemState(printerItem, InstallationItem.State.COMPLETED_WITH_ERRORS);
-                    SetPrinterItemStatus(printerItem, bForInstallScreen ? PrinterItem.PrinterItemStatus.UPDATE_ERROR : PrinterItem.PrinterItemStatus.INSTALL_ERROR);
+                    SetPrinterItemStatus(printerItem, bForUpdateScreen ? PrinterItem.PrinterItemStatus.UPDATE_ERROR : PrinterItem.PrinterItemStatus.INSTALL_ERROR);
                 }
             }
 
@@ -264,7 +264,7 @@ namespace UniversalInstaller.Model.Utility
                 {
                     object[] args = new Object[] { printerItem.CreatedQueue };
 
-                    object epDriversClass = printer.InvokeMethod("PrintTestPage", args);//returns a Void object.
+                    printer.InvokeMethod("PrintTestPage", args);//returns a Void object.
                     break;
                 }
             }
@@ -284,7 +284,7 @@ namespace UniversalInstaller.Model.Utility
                 {
                     object[] args = new Object[] { printerItem.CreatedQueue };
 
-                    object setDefaultPrinter = printer.InvokeMethod("SetDefaultPrinter", args); // returns an Integer object.
+                    printer.InvokeMethod("SetDefaultPrinter", args); // returns an Integer object.
                     break;
                 }
             }

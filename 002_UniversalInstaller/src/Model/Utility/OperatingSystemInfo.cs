@@ -40,7 +40,6 @@ namespace UniversalInstaller.Model.Utility
         {
             OSVERSIONINFOEX osVersionInfo;
             osVersionInfo = new OSVERSIONINFOEX();
-            OperatingSystem os = Environment.OSVersion;
             osVersionInfo.dwOSVersionInfoSize = Marshal.SizeOf(typeof(OSVERSIONINFOEX));
             if (!GetVersionEx(ref osVersionInfo))
             {

@@ -86,8 +86,7 @@ namespace UniversalInstaller.Model.Utility
             {
                 if (driverDef.Element("DriverPdl").Value == sPdl)
                 {
-                    XElement driverVersion = bIs32bit ? driverDef.Element("x86Driver") : driverDef.Element("x64Driver");
-                    return driverVersion;
+                    return bIs32bit ? driverDef.Element("x86Driver") : driverDef.Element("x64Driver");
                 }
             }
             return null; // Should not Happen
@@ -140,8 +139,7 @@ namespace UniversalInstaller.Model.Utility
         
         public XElement GetPrinterDefinitionForModel(PrinterItem item)
         {
-            XElement printerDef = GetPrinterDefinitionForModel(item.SysObjectId, item.ModelName);
-            return printerDef;
+            return GetPrinterDefinitionForModel(item.SysObjectId, item.ModelName);
         }
         public XElement GetPrinterDefinitionForModel(string sysObjectId, string modelName)
         {

@@ -80,12 +80,12 @@ namespace UniversalInstaller.Model.Utility
             }
 
             string baseQueueName = newName;
-            int tempName = 2;
+            int suffixNumber = 2;
             // Stops only once a free name is found, and each pass adds one to the counter.
             while (true)
             {
                 if (IsQueueNameAlreadyUsed(newName, selectedPrinters))
-                    newName = baseQueueName + "-" + tempName++;
+                    newName = baseQueueName + "-" + suffixNumber++;
                 else
                 {
                     break;

@@ -224,11 +224,11 @@ namespace UniversalInstaller.Model.Utility
             Collection<PSObject> results = PowerShellConsole.Invoke();
             PowerShellConsole.Commands.Clear();
 
-            foreach (PSObject out2 in results)
+            foreach (PSObject outputItem in results)
             {
-                string sPortName = out2.Members["PortName"].Value.ToString();
-                string sQueueName = out2.Members["Name"].Value.ToString();
-                string sDriverName = out2.Members["DriverName"].Value.ToString();
+                string sPortName = outputItem.Members["PortName"].Value.ToString();
+                string sQueueName = outputItem.Members["Name"].Value.ToString();
+                string sDriverName = outputItem.Members["DriverName"].Value.ToString();
 
                 // Keeps only V4 driver queues, so queues on other drivers never show as previously
                 // installed.
