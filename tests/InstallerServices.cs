@@ -14,7 +14,7 @@ namespace Tests
     /// </summary>
     public class InstallerServices : IViewModelServices
     {
-        public static readonly string Manifest = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "002_UniversalInstaller", "src", "_Artifacts", "XUIManifest.xml");
+        public static readonly string Manifest = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "UniversalInstaller", "src", "_Artifacts", "XUIManifest.xml");
 
         private PrinterDataUtility _printerDataUtility;
         private QueueUtility _queueUtility = new QueueUtility();
