@@ -10,7 +10,7 @@ using UniversalInstaller.TextResources;
 namespace UniversalInstaller.ViewModel
 {
     /// <summary>
-    /// This Class contains all the interaction logic for the ErrorMessages.xaml UI
+    /// This Class contains all the interaction logic for the ErrorMessageUserControl.xaml UI
     /// </summary>
     public class ErrorMessageVM : IViewModel, INotifyPropertyChanged
     {

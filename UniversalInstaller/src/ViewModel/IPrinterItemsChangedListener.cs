@@ -5,7 +5,7 @@ namespace UniversalInstaller.ViewModel
 {
     /// <summary>
     /// This interface should be implemented by classes that want to receive an update
-    /// from the PrintersManager when a printer gets discovered or its properties change.
+    /// from the PrinterItemsManager when a printer gets discovered or its properties change.
     /// </summary>
     public interface IPrinterItemsChangedListener
     {

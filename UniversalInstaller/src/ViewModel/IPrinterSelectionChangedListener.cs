@@ -22,7 +22,7 @@ namespace UniversalInstaller.ViewModel
     public interface IPrinterSelectionChangedListener
     {
         /// <summary>
-        /// Called by the PrintersManager whenever the state of any of the printers changes.
+        /// Called by the PrinterItemsManager whenever the state of any of the printers changes.
         /// </summary>
         void OnPrinterSelectionChanged(ObservableCollection<PrinterItem> selectedPrinterItems);
     }

@@ -8,7 +8,7 @@ namespace UniversalInstaller.ViewModel
     public interface IViewModelServices
     {
         /// <summary>
-        /// Printers Manager keeps track of the printers discovered and selected by the user.
+        /// Printer items manager keeps track of the printers discovered and selected by the user.
         /// </summary>
         PrinterItemsManager GetPrinterItemsManager();
 
